@@ -24,7 +24,7 @@ public class InputHelper : MonoBehaviour {
         } else if (Input.GetMouseButtonUp(0)) {
             lastFakeTouch.phase = TouchPhase.Ended;
             Vector2 temp = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
-            lastFakeTouch.deltaPosition = temp - lastFakeTouch.position;
+            lastFakeTouch.deltaPosition = temp - prevFakeTouch.position;
             lastFakeTouch.position = temp;
             lastFakeTouch.fingerId = 0;
         } else if (Input.GetMouseButton(0)) {

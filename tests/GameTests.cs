@@ -377,4 +377,24 @@ public class GameTests {
 		}
 		Assert.Equal(11, said.Split("loadAd").Length - 1);
 	}
+
+	[Fact]
+	public void MouseButtonBecomesOneTouch() {
+		Install();
+		Assert.Empty(InputHelper.GetTouches());
+		Input.Mouse(true, 100, 200);
+		Scene.Frame();
+		Touch touch = InputHelper.GetTouches().Single();
+		Assert.Equal((TouchPhase.Began, 100f, 200f, 0), (touch.phase, touch.position.x, touch.position.y, touch.fingerId));
+		Input.Mouse(true, 130, 260);
+		Scene.Frame();
+		touch = InputHelper.GetTouches().Single();
+		Assert.Equal((TouchPhase.Moved, 30f, 60f), (touch.phase, touch.deltaPosition.x, touch.deltaPosition.y));
+		Input.Mouse(false, 150, 250);
+		Scene.Frame();
+		touch = InputHelper.GetTouches().Single();
+		Assert.Equal((TouchPhase.Ended, 150f, 20f, -10f), (touch.phase, touch.position.x, touch.deltaPosition.x, touch.deltaPosition.y));
+		Scene.Frame();
+		Assert.Empty(InputHelper.GetTouches());
+	}
 }
