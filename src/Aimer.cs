@@ -29,7 +29,7 @@ public class Aimer : MonoBehaviour {
         }
 	
 		
-		target.position=new Vector3(19.8f-transform.position.x*50, -1-transform.eulerAngles.x*0.875f, target.position.z);
+		target.position=new Vector3(19.8f-transform.position.x*50, -1-(transform.eulerAngles.x > 180 ? transform.eulerAngles.x - 360 : transform.eulerAngles.x)*0.875f, target.position.z);
 		transform.eulerAngles=new Vector3(transform.eulerAngles.x, (0.375f-transform.position.x)*48, 0);
 		shoot=false;
 	}
@@ -52,6 +52,7 @@ public class Aimer : MonoBehaviour {
             return;
         }
         shoot = false;
+        bool left = false;
         List<Touch> listTouches = new List<Touch>();
         listTouches = new List<Touch>(Input.touches);
         if (listTouches.Count > 0)
@@ -61,6 +62,7 @@ public class Aimer : MonoBehaviour {
                 touch = listTouches[i];
                 if (touch.position.x < Screen.width / 2)
                 {
+                    left = true;
                     // The first left touch fixes touch1, px and py as an anchor. Later frames
                     // place the aim relative to that anchor instead of adding up deltas.
                     if (touching == true)
@@ -103,10 +105,11 @@ public class Aimer : MonoBehaviour {
 				
 				}
             }
+            // The anchor resets when no finger is down on the left half.
+            touching = left;
         }
         else
         {
-            // The anchor resets only when no finger is down at all.
             touching = false;
         }
     }

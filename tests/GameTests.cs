@@ -173,6 +173,15 @@ public class GameTests {
 		Assert.Equal(1.4, gun.position.x, 3);
 		Assert.Equal(21 - 1.4 * 55, target.position.x, 3);
 		Assert.Equal(-1 + 36 * 0.91, target.position.y, 3);
+		// Finger 0 lifts while finger 1 stays down on the right; the next left touch anchors anew.
+		Touch(1, 960, 400);
+		Lift(0);
+		Scene.Frame();
+		Touch(0, 100, 400);
+		Assert.Equal(1.4, gun.position.x, 3);
+		// A gun that starts pitched up places the target above the horizon.
+		UnityEngine.Object.Instantiate(game.controller.armaPrefab, gun.position, Quaternion.Euler(new Vector3(-10, 0, 0)));
+		Assert.Equal(-1 + 10 * 0.875, target.position.y, 3);
 	}
 
 	[Theory]
