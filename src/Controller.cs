@@ -100,6 +100,7 @@ public class Controller : MonoBehaviour {
 	public void loadInter(){
 		Debug.Log("__________________loadAd");
 		interLoaded=false;
+			if(interstitial!=null) interstitial.Destroy();
 			interstitial = new InterstitialAd(interId);
 			interstitial.OnAdFailedToLoad += InterOnAdFailedToLoad;
             interstitial.OnAdLoaded += InterOnAdLoaded;

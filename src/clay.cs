@@ -46,6 +46,7 @@ public class clay : MonoBehaviour
             audioSource.volume = volume;
             audioSource.loop = loop;
             audioSource.Play();
+            Destroy(gameObject, clip.length);
             source = gameObject;
         }
     }

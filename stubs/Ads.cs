@@ -27,6 +27,8 @@ namespace GoogleMobileAds.Api {
 
 		public bool IsLoaded() => loaded;
 
+		public void Destroy() => loaded = false;
+
 		public void Show() {
 			Console.WriteLine("interstitial shown");
 			loaded = false;

@@ -246,7 +246,7 @@ namespace UnityEngine {
 	}
 
 	public class Texture : Object { }
-	public class AudioClip : Object { }
+	public class AudioClip : Object { public float length; }
 	public class Material { public Texture mainTexture; }
 	public class Renderer : Component { public Material material = new Material(); }
 	public class GUIStyle { public int fontSize; }
