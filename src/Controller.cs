@@ -53,7 +53,7 @@ public class Controller : MonoBehaviour {
 	public GameObject target;
 	public GameObject menuMain;
 	private Purchaser purchaser;
-	private float st;
+	private float leaderTime;
 	public GameObject exit;
 	public GameObject midui;
 	public Texture gexit;
@@ -221,11 +221,11 @@ public class Controller : MonoBehaviour {
 	public void mainLeader(){
 		
 		// The leaderboard opens at most once every 3 seconds.
-		if(Time.time>st+3){
+		if(Time.time>leaderTime+3){
 			print("mainLeader");
 			Social.ShowLeaderboardUI();
 			
-			st=Time.time;
+			leaderTime=Time.time;
 		}
 	}
 	
@@ -239,14 +239,14 @@ public class Controller : MonoBehaviour {
 	public void midNext(){
 		midui.SetActive(false);
 		
-	 int insan=PlayerPrefs.GetInt("ins",0);
+	 int insShown=PlayerPrefs.GetInt("ins",0);
 	 
 	 
 		// The instruction panel shows only once per install, after the level 1 intro.
-		if(level==1 && insan<1){
+		if(level==1 && insShown<1){
 		
 		
-			PlayerPrefs.SetInt("ins",insan+1);
+			PlayerPrefs.SetInt("ins",insShown+1);
 		insui.SetActive(true);
 			stepTime=Time.time;
 		step=130;
@@ -375,26 +375,26 @@ public class Controller : MonoBehaviour {
 			// that is 18 full, then 1 full and a two-round icon on row 2.
 			int ai=amuleft/5;
 			int rem=amuleft-ai*5;
-			int maxi=ai>18?18:ai;
-			int feri2=ai-18;
-			feri2=feri2>0?feri2:0;
-			for(int i=0;i<maxi;i++){
+			int row1=ai>18?18:ai;
+			int row2=ai-18;
+			row2=row2>0?row2:0;
+			for(int i=0;i<row1;i++){
 			GUI.DrawTexture(new Rect(Screen.width*0.005f+Screen.width*0.98f*0.05263158f*i, Screen.height*0.065f, Screen.width*0.99f*0.07692308f, Screen.width*0.95f*0.036363635f), gbul[4]);
 			
 			}
 			
 			// The partial icon goes on row 1 only while that row has a free slot.
 			if(rem>0 && ai<=17){
-				GUI.DrawTexture(new Rect(Screen.width*0.005f+Screen.width*0.98f*0.05263158f*maxi, Screen.height*0.065f, Screen.width*0.99f*0.07692308f, Screen.width*0.95f*0.036363635f), gbul[rem-1]);
+				GUI.DrawTexture(new Rect(Screen.width*0.005f+Screen.width*0.98f*0.05263158f*row1, Screen.height*0.065f, Screen.width*0.99f*0.07692308f, Screen.width*0.95f*0.036363635f), gbul[rem-1]);
 			}
 			
-			for(int i=0;i<feri2;i++){
+			for(int i=0;i<row2;i++){
 			GUI.DrawTexture(new Rect(Screen.width*0.005f+Screen.width*0.98f*0.05263158f*i, Screen.height*0.11f, Screen.width*0.99f*0.07692308f, Screen.width*0.95f*0.036363635f), gbul[4]);
 			
 		}
 		
 		if(rem>0 && ai>=18){
-				GUI.DrawTexture(new Rect(Screen.width*0.005f+Screen.width*0.98f*0.05263158f*feri2, Screen.height*0.11f, Screen.width*0.99f*0.07692308f, Screen.width*0.95f*0.036363635f), gbul[rem-1]);
+				GUI.DrawTexture(new Rect(Screen.width*0.005f+Screen.width*0.98f*0.05263158f*row2, Screen.height*0.11f, Screen.width*0.99f*0.07692308f, Screen.width*0.95f*0.036363635f), gbul[rem-1]);
 			}
 		}
 		
@@ -416,13 +416,13 @@ public class Controller : MonoBehaviour {
 			
 			
 			Vector3 pos=new Vector3(-1000,-i*10,10);
-			Vector3 cosa=gunCamera.WorldToScreenPoint(pos);
+			Vector3 screenPos=gunCamera.WorldToScreenPoint(pos);
 			
 			
-			print(String.Concat(cosa.x," ",cosa.y,"  ",Screen.width*0.1f,"  ",-(cosa.y-200*multy),"  ",Screen.width*0.8f,"  ",500*multy));
-			GUI.DrawTexture(new Rect(Screen.width*0f,-(cosa.y-520*multy), Screen.width*1f, 835*multy), frame1);
+			print(String.Concat(screenPos.x," ",screenPos.y,"  ",Screen.width*0.1f,"  ",-(screenPos.y-200*multy),"  ",Screen.width*0.8f,"  ",500*multy));
+			GUI.DrawTexture(new Rect(Screen.width*0f,-(screenPos.y-520*multy), Screen.width*1f, 835*multy), frame1);
 			
-			if(i==0  && GUI.Button(new Rect(Screen.width*0.05f,-(cosa.y-560*multy), Screen.width*0.15f, Screen.width*0.03f), gexit)){
+			if(i==0  && GUI.Button(new Rect(Screen.width*0.05f,-(screenPos.y-560*multy), Screen.width*0.15f, Screen.width*0.03f), gexit)){
 				
 				gunCamera.gameObject.SetActive(false);
 				mainCamera.gameObject.SetActive(true);
@@ -441,24 +441,24 @@ public class Controller : MonoBehaviour {
 			
 			skin.label.fontSize=(int)Mathf.Floor(Screen.width/35);
 			
-			GUI.Label(new Rect(Screen.width*0.1f, -(cosa.y-950*multy),  Screen.width*0.7f, Screen.width*0.1f*multy), gnames[i]);
+			GUI.Label(new Rect(Screen.width*0.1f, -(screenPos.y-950*multy),  Screen.width*0.7f, Screen.width*0.1f*multy), gnames[i]);
 			skin.label.fontSize=(int)Mathf.Floor(Screen.width/45);
-			GUI.Label(new Rect(Screen.width*0.1f, -(cosa.y-995*multy),  Screen.width*0.7f, Screen.width*0.1f*multy), "type: "+types[i]);
-			GUI.Label(new Rect(Screen.width*0.1f, -(cosa.y-1030*multy),  Screen.width*0.7f, Screen.width*0.1f*multy), "fire delay: "+delays[i]/2+" sec");
+			GUI.Label(new Rect(Screen.width*0.1f, -(screenPos.y-995*multy),  Screen.width*0.7f, Screen.width*0.1f*multy), "type: "+types[i]);
+			GUI.Label(new Rect(Screen.width*0.1f, -(screenPos.y-1030*multy),  Screen.width*0.7f, Screen.width*0.1f*multy), "fire delay: "+delays[i]/2+" sec");
 			
-			GUI.Label(new Rect(Screen.width*0.1f, -(cosa.y-1065*multy),  Screen.width*0.7f, Screen.width*0.1f*multy), "ammunitions:");
+			GUI.Label(new Rect(Screen.width*0.1f, -(screenPos.y-1065*multy),  Screen.width*0.7f, Screen.width*0.1f*multy), "ammunitions:");
 			
 			
 			int ai=ammus[i]/5;
-			int maxi=ai>18?18:ai;
-			int feri2=ai-18;
-			feri2=feri2>0?feri2:0;
-			for(int ii=0;ii<maxi;ii++){
-			GUI.DrawTexture(new Rect(Screen.width*0.067f+Screen.width*0.84f*0.055555556f*ii, -(cosa.y-1100*multy), Screen.width*0.94f*0.07692308f, Screen.width*0.9f*0.036363635f), gbul[4]);
+			int row1=ai>18?18:ai;
+			int row2=ai-18;
+			row2=row2>0?row2:0;
+			for(int ii=0;ii<row1;ii++){
+			GUI.DrawTexture(new Rect(Screen.width*0.067f+Screen.width*0.84f*0.055555556f*ii, -(screenPos.y-1100*multy), Screen.width*0.94f*0.07692308f, Screen.width*0.9f*0.036363635f), gbul[4]);
 			
 		}
-			for(int ii=0;ii<feri2;ii++){
-			GUI.DrawTexture(new Rect(Screen.width*0.067f+Screen.width*0.84f*0.055555556f*ii, -(cosa.y-1140*multy), Screen.width*0.94f*0.07692308f, Screen.width*0.9f*0.036363635f), gbul[4]);
+			for(int ii=0;ii<row2;ii++){
+			GUI.DrawTexture(new Rect(Screen.width*0.067f+Screen.width*0.84f*0.055555556f*ii, -(screenPos.y-1140*multy), Screen.width*0.94f*0.07692308f, Screen.width*0.9f*0.036363635f), gbul[4]);
 			
 		}
 			
@@ -466,7 +466,7 @@ public class Controller : MonoBehaviour {
 			
 			// Gun 0 can always be selected.
 			if(iguns[i]==1 || i==0){
-				if( GUI.Button(new Rect(Screen.width*0.35f, -(cosa.y-900*multy), Screen.width*0.3f, Screen.width*0.034f), gselect)){
+				if( GUI.Button(new Rect(Screen.width*0.35f, -(screenPos.y-900*multy), Screen.width*0.3f, Screen.width*0.034f), gselect)){
 				
 				
 				gunCamera.gameObject.SetActive(false);
@@ -507,7 +507,7 @@ public class Controller : MonoBehaviour {
 			
 			
 			
-			if(iguns[i]==0 && i>0  && GUI.Button(new Rect(Screen.width*0.35f, -(cosa.y-900*multy), Screen.width*0.3f, Screen.width*0.034f), gbuy[i-1])){
+			if(iguns[i]==0 && i>0  && GUI.Button(new Rect(Screen.width*0.35f, -(screenPos.y-900*multy), Screen.width*0.3f, Screen.width*0.034f), gbuy[i-1])){
 				print(i+".gun");
 				// The product id "<index>.gun" matches boughtGun, which reads the index from the
 				// first character.
@@ -576,12 +576,12 @@ public class Controller : MonoBehaviour {
 	private void SetBack(int level){
 		
 		// Backgrounds repeat every 10 levels, so level 11 uses backs[0].
-		int ff=level-1;
-		if(ff>=10){
-			ff=ff%10;
+		int back=level-1;
+		if(back>=10){
+			back=back%10;
 		}
 		
-		plane.GetComponent<Renderer>().material.mainTexture = backs[ff];
+		plane.GetComponent<Renderer>().material.mainTexture = backs[back];
 		
 		
 		
