@@ -38,7 +38,7 @@ public class Controller : MonoBehaviour {
 	public static int claytotal;
 	public static int claydone;
 	public static int claywon;
-    public static int clayobject;
+    public static int clayobjective;
 	public static bool soundfx=false;
 	public static int score;
 	public int hiscore;
@@ -159,7 +159,7 @@ public class Controller : MonoBehaviour {
 		// Each level intro adds 0.5 to claytot and floors it. Level 1 throws 12 clays, level 2
 		// throws 13, level 3 throws 13 and level 4 throws 14.
 		claytot=12;
-		clayobject=2;
+		clayobjective=2;
 		
 		claydone=0;
 		score=0;
@@ -641,14 +641,14 @@ public class Controller : MonoBehaviour {
 			
 			// The target rises by one per level but stops at claytotal-3, since claytotal grows
 			// only half a clay per level.
-			clayobject=(clayobject<claytotal-3?clayobject+1:clayobject);
+			clayobjective=(clayobjective<claytotal-3?clayobjective+1:clayobjective);
 			
 			claydone=0;
 			claywon=0;
 			
 			
 			setText1("LEVEL "+(level<10?"0":String.Empty)+level);
-			setText2("SHOOT "+clayobject+" CLAYS OUT OF "+claytotal);
+			setText2("SHOOT "+clayobjective+" CLAYS OUT OF "+claytotal);
 			
 			stepTime=Time.time;
 			
@@ -660,7 +660,7 @@ public class Controller : MonoBehaviour {
 			// Needs a live object named "armaPrefab" carrying shoott.
 			GameObject.Find("armaPrefab").GetComponent<shoott>().CleanSound();
 			Aimer.shoot=false;
-			if(claywon>=clayobject){
+			if(claywon>=clayobjective){
 			step=151;
 			
 			}
@@ -675,7 +675,7 @@ public class Controller : MonoBehaviour {
 			
 			// The bonus is 25 plus 25 per clay beyond the target. Needing 5 and hitting 7 gives
 			// 75.
-			int bonus=(25+(claywon-clayobject)*25);
+			int bonus=(25+(claywon-clayobjective)*25);
 			
 			setText1("LEVEL CLEARED");
 			setText2("BONUS +"+bonus);

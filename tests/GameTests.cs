@@ -226,12 +226,12 @@ public class GameTests {
 		var intros = new List<string>();
 		for (int level = 2, score = 0; level <= 11; level++) {
 			ClearLevel();
-			score += 25 + (Controller.claywon - Controller.clayobject) * 25;
+			score += 25 + (Controller.claywon - Controller.clayobjective) * 25;
 			Assert.Equal("LEVEL CLEARED", Text(game.controller.text1));
 			Assert.Equal("SCORE " + score, Text(game.controller.text4));
 			game.Run(3.1f);
 			Assert.Equal("LEVEL " + level.ToString("00"), Text(game.controller.text1));
-			intros.Add(Controller.clayobject + "/" + Controller.claytotal + " " + Back(game));
+			intros.Add(Controller.clayobjective + "/" + Controller.claytotal + " " + Back(game));
 			game.Run(3.1f);
 			game.Press("midNext");
 		}
