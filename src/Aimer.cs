@@ -20,10 +20,9 @@ public class Aimer : MonoBehaviour {
 	void Awake() {
 
 		if (target == null) {
-            GameObject code = GameObject.Find("Controller");
             if (target == null)
             {
-                target = code.GetComponent<Controller>().target.transform;
+                target = GameObject.Find("Controller").GetComponent<Controller>().target.transform;
 
             }
         }
@@ -53,8 +52,7 @@ public class Aimer : MonoBehaviour {
         }
         shoot = false;
         bool left = false;
-        List<Touch> listTouches = new List<Touch>();
-        listTouches = new List<Touch>(Input.touches);
+        List<Touch> listTouches = new List<Touch>(Input.touches);
         if (listTouches.Count > 0)
         {
             for (int i = 0; i < listTouches.Count; i++)

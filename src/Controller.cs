@@ -81,8 +81,7 @@ public class Controller : MonoBehaviour {
 		 soundfx = PlayerPrefs.GetInt("soundfx", 1) == 1;
 		 newGame();
 		 
-		GameObject go = GameObject.Find("Purchaser");
-        purchaser = go.GetComponent<Purchaser>();
+        purchaser = GameObject.Find("Purchaser").GetComponent<Purchaser>();
 		
 	}
 	
@@ -298,7 +297,7 @@ public class Controller : MonoBehaviour {
 				nclay=nclay+1;
 				
 				
-				clay=(GameObject)Instantiate(clayPrefab,new Vector3(-30,0,30+dist),transform.rotation);
+				clay=Instantiate(clayPrefab,new Vector3(-30,0,30+dist),transform.rotation);
 				Rigidbody rb =clay.GetComponent("Rigidbody") as Rigidbody;
 				
 				clay.name="clayshot";
@@ -340,8 +339,7 @@ public class Controller : MonoBehaviour {
 		
 		if(step==100){
 			
-			List<Touch> listTouches = new List<Touch>();
-			listTouches = new List<Touch>(Input.touches);
+			List<Touch> listTouches = new List<Touch>(Input.touches);
 			if(listTouches.Count>0){
                Touch touch = listTouches[0];
 				
