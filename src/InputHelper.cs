@@ -23,17 +23,17 @@ public class InputHelper : MonoBehaviour {
             prevFakeTouch = lastFakeTouch;
         } else if (Input.GetMouseButtonUp(0)) {
             lastFakeTouch.phase = TouchPhase.Ended;
-            Vector2 temp = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
-            lastFakeTouch.deltaPosition = temp - prevFakeTouch.position;
-            lastFakeTouch.position = temp;
+            Vector2 position = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
+            lastFakeTouch.deltaPosition = position - prevFakeTouch.position;
+            lastFakeTouch.position = position;
             lastFakeTouch.fingerId = 0;
         } else if (Input.GetMouseButton(0)) {
             lastFakeTouch.phase = TouchPhase.Moved;
-            Vector2 temp = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
+            Vector2 position = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
             // The Moved delta is measured against the position stored in prevFakeTouch on the
             // previous call.
-            lastFakeTouch.deltaPosition = temp - prevFakeTouch.position;
-            lastFakeTouch.position = temp;
+            lastFakeTouch.deltaPosition = position - prevFakeTouch.position;
+            lastFakeTouch.position = position;
             lastFakeTouch.fingerId = 0;
             prevFakeTouch = lastFakeTouch;
         }
